@@ -696,7 +696,7 @@ namespace NightRiders
 			int player_time = sollavel.global.get_course(_id).get(System.Convert.ToString(player_id), 0);
 			int min_idx = sollavel.global.get_course(_id).get_min_idx();
 
-			if(min_idx < 0) { return; }
+			if(min_idx < 0) { course_list.items[_idx].set(1, "", TXT_TYPE.HELP, 1, 1); return; }
 
 			int min_time      = System.Convert.ToInt32(sollavel.global.get_course(_id).values[min_idx]);
 			int min_player_id = System.Convert.ToInt32(sollavel.global.get_course(_id).keys[min_idx]);
@@ -743,6 +743,7 @@ namespace NightRiders
 					track_list.items[_idx].set(1, min_player + " : " + string.Format ("{0:F1}", min_time / 1000.0f) + "\"", TXT_TYPE.HELP, 1, 1);
 				}
 			}
+			else { track_list.items[_idx].set(1, "", TXT_TYPE.HELP, 1, 1); }
 
 			if(player_time == 0) { track_list.items[_idx].is_locked = true;  }
 			else                 { track_list.items[_idx].is_locked = false; }

@@ -19,6 +19,11 @@ namespace NightRiders.Tests
 			return game.field<STEP_HOME>(_home, "current_step");
 		}
 
+		private static string second_line(step_home _home, string _list, int _idx)
+		{
+			return game.field<string>(game.field<c_txt[]>(game.field<c_ui_list>(_home, _list).items[_idx], "lines")[1], "str");
+		}
+
 		[Fact]
 		public void the_game_starts_and_reaches_the_top_menu()
 		{
@@ -110,6 +115,14 @@ namespace NightRiders.Tests
 			Assert.Equal("2 XYZ ", File.ReadAllText("/Documents/players.sav"));
 			Assert.Equal("2 41000 ", File.ReadAllText("/Documents/course_beginner.sav"));
 			Assert.Equal("2 14000 ", File.ReadAllText("/Documents/track_nature.sav"));
+
+			// XYZ, the one player left with times, selected and deleted: no time is shown any more
+			game.press(home, GamePadButtons.Down);
+			game.press(home, GamePadButtons.Cross);
+			game.press(home, GamePadButtons.Up);
+			game.press(home, GamePadButtons.Cross);
+			Assert.Equal("", second_line(home, "course_list", 1));
+			Assert.Equal("", second_line(home, "track_list", 1));
 		}
 
 		[Fact]
