@@ -22,9 +22,13 @@ namespace sollavel
 			return (r.Next(_high + 1 - _low) + _low);
 		}
 
+		/// <summary>
+		/// Null when the file is missing or can't be read, which the meshes' load reports.
+		/// </summary>
 		public byte[] read_bin(string _name)
 		{
-			return File.ReadAllBytes("/Application/res/" + _name + ".bin");
+			try { return File.ReadAllBytes("/Application/res/" + _name + ".bin"); }
+			catch(IOException) { return null; }
 		}
 
 		public int get_int(byte[] _buffer, int _i)

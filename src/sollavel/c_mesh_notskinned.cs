@@ -306,11 +306,12 @@ namespace sollavel
       }
     }
     /// <summary>
-    /// The vertex buffer is kept, not disposed; is_mesh_loaded is reset so the next load reads the
-    /// file again.
+    /// The vertex buffer is disposed; is_mesh_loaded is reset so the next load reads the file again.
     /// </summary>
     public void release()
     {
+      if (this.vertex_buffer != null) this.vertex_buffer.Dispose();
+      this.vertex_buffer = null;
       this.vertex_arr = null;
       this.normal_arr = null;
       this.uv_arr = null;

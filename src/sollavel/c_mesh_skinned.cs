@@ -155,21 +155,17 @@ namespace sollavel
 															 pose.model_matrix.M23*vertex_arr[vertex_idx*3+1]+
 															 pose.model_matrix.M33*vertex_arr[vertex_idx*3+2]+
 															 pose.model_matrix.M43 )* weight_arr[w_pos];
-							// Normals go through the same full matrix including the M41..M43
-							// translation row, so their values depend on joint translation as well
-							// as rotation.
+							// Normals go through the same matrix without its M41..M43 translation
+							// row: only the joint's rotation turns them.
 							skinned_normal_arr[vertex_idx*3]   += (pose.model_matrix.M11*normal_arr[vertex_idx*3]+
 															 pose.model_matrix.M21*normal_arr[vertex_idx*3+1]+
-															 pose.model_matrix.M31*normal_arr[vertex_idx*3+2]+
-															 pose.model_matrix.M41 )* weight_arr[w_pos];
+															 pose.model_matrix.M31*normal_arr[vertex_idx*3+2] )* weight_arr[w_pos];
 							skinned_normal_arr[vertex_idx*3+1] += (pose.model_matrix.M12*normal_arr[vertex_idx*3]+
 															 pose.model_matrix.M22*normal_arr[vertex_idx*3+1]+
-															 pose.model_matrix.M32*normal_arr[vertex_idx*3+2]+
-															 pose.model_matrix.M42 )* weight_arr[w_pos];
+															 pose.model_matrix.M32*normal_arr[vertex_idx*3+2] )* weight_arr[w_pos];
 							skinned_normal_arr[vertex_idx*3+2] += (pose.model_matrix.M13*normal_arr[vertex_idx*3]+
 															 pose.model_matrix.M23*normal_arr[vertex_idx*3+1]+
-															 pose.model_matrix.M33*normal_arr[vertex_idx*3+2]+
-															 pose.model_matrix.M43 )* weight_arr[w_pos];
+															 pose.model_matrix.M33*normal_arr[vertex_idx*3+2] )* weight_arr[w_pos];
 						}
 					}//joint_idx
 				}//vertex_idx
@@ -305,9 +301,11 @@ namespace sollavel
 		}
 
 		/// <summary>
-		/// Clearing is_mesh_loaded lets a later load read the file again.
+		/// The vertex buffer is disposed; clearing is_mesh_loaded lets a later load read the file again.
 		/// </summary>
 		public void release(){
+			if(vertex_buffer!=null)vertex_buffer.Dispose();
+			vertex_buffer=null;
 			vertex_arr =null;
 			normal_arr =null;
 			uv_arr = null;

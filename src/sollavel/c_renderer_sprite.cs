@@ -149,11 +149,11 @@ namespace sollavel
 
 			_graphics.SetTexture(0, _texture);
 
-			// world matrix (scale, then screen offset)
+			// world matrix (screen offset, then scale)
 
 			Matrix4 scale = Matrix4.Scale(1.0f, _scale_h, 1.0f);
-			// Scale is applied before the screen offset, so _scale_h stretches the quad around the
-			// origin and not around the offset position.
+			// The screen offset is applied before the scale, so _scale_h stretches the quad around
+			// the screen's centre: -1 flips the off-screen image in place.
 			Matrix4 translattion = Matrix4.Translation(screen_left, screen_top, 0.0f);
 
 			// The view/projection matrix must be set by the caller before drawing; the default is

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using sollavel;
 using Xunit;
@@ -26,6 +27,22 @@ namespace NightRiders.Tests
 			// the default where the channel or the joint has no key
 			Assert.Equal(99f, ani.get(1, 5, 16f, 99f));
 			Assert.Equal(99f, ani.get(2, 6, 16f, 99f));
+		}
+
+		[Fact]
+		public void a_skinned_mesh_turns_its_normals_without_moving_them()
+		{
+			c_mesh_skinned biker = new c_mesh_skinned();
+			biker.on_create("biker", 1, 1);
+			biker.load();
+			// the lean's first key, 30 degrees, about a pivot at the rider's feet
+			game.field<List<c_mesh_joint>>(biker, "joints")[0].wy = 0.3f;
+			biker.update(16, 0f, 0f, 0f, 0f, 0f, 0f, 1, 1f, 1f);
+
+			float[] normals = game.field<float[]>(biker, "skinned_normal_arr");
+			Assert.Equal(0f, normals[0], 3);
+			Assert.Equal(0f, normals[1], 3);
+			Assert.Equal(1f, normals[2], 3);
 		}
 
 		[Fact]
