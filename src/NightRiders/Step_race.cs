@@ -28,9 +28,9 @@ namespace NightRiders
         private float zpos;
         private float xpos;
         private float xpos_out;
-        private float xpos1;
-        private float xpos2;
-        private float xpos3;
+        private float xpos_steer;
+        private float xpos_curve;
+        private float xpos_diff;
         private float current_accel_z;
         private float accel_z;
         private float angle;
@@ -453,18 +453,18 @@ namespace NightRiders
                         float power = 0.05f - 0.025f * factor_1;
                         if (power > 0.05f) { power = 0.05f; }
                         if (power < 0.025f) { power = 0.025f; }
-                        xpos1 = accel_z * stick_x * power * (_time_difference / 16.6666f);
-                        xpos2 = 0.25f * accel_z * -angle * (_time_difference / 16.6666f);
+                        xpos_steer = accel_z * stick_x * power * (_time_difference / 16.6666f);
+                        xpos_curve = 0.25f * accel_z * -angle * (_time_difference / 16.6666f);
                     }
                     else
                     {
                         // gravel
-                        xpos1 = accel_z * stick_x * 0.05f * (_time_difference / 16.6666f);
-                        xpos2 = 1f * accel_z * -angle * (_time_difference / 16.6666f);
+                        xpos_steer = accel_z * stick_x * 0.05f * (_time_difference / 16.6666f);
+                        xpos_curve = 1f * accel_z * -angle * (_time_difference / 16.6666f);
                     }
 
-                    xpos3 = xpos1 + xpos2;
-                    xpos += xpos3;
+                    xpos_diff = xpos_steer + xpos_curve;
+                    xpos += xpos_diff;
 
                     // road left
                     if (xpos < -global.road_half_width)
@@ -697,31 +697,31 @@ namespace NightRiders
         {
             // Blends the fog and lighting of neighbouring themes using the road's transition
             // opacity.
-            c_road_theme current_theme_2 = road_1.get_interpolled_theme(zpos, my_road.opacity.opacity);
+            c_road_theme theme = road_1.get_interpolled_theme(zpos, my_road.opacity.opacity);
 
-            mesh_biker.draw(_graphics, _lights, camera_eye, 1, _shadow, current_theme_2);
-            mesh_bike.draw(_graphics, _lights, camera_eye, 1, _shadow, current_theme_2, pose_player_bike);
+            mesh_biker.draw(_graphics, _lights, camera_eye, 1, _shadow, theme);
+            mesh_bike.draw(_graphics, _lights, camera_eye, 1, _shadow, theme, pose_player_bike);
 
             // -----------------
 
-            mesh_wheel_back.draw(_graphics, _lights, camera_eye, 1, _shadow, current_theme_2, pose_player_wheel_back);
-            mesh_wheel_front.draw(_graphics, _lights, camera_eye, 1, _shadow, current_theme_2, pose_player_wheel_front);
+            mesh_wheel_back.draw(_graphics, _lights, camera_eye, 1, _shadow, theme, pose_player_wheel_back);
+            mesh_wheel_front.draw(_graphics, _lights, camera_eye, 1, _shadow, theme, pose_player_wheel_front);
 
-            bikes.draw(_graphics, _lights, camera_eye, current_theme_2, mesh_rival, mesh_bike, mesh_wheel_back, mesh_wheel_front, _shadow);
-            my_road.draw(_graphics, 0f, 0f, 0f, 0f, camera_eye, _lights, 0, road_1, current_theme_2, _shadow);
+            bikes.draw(_graphics, _lights, camera_eye, theme, mesh_rival, mesh_bike, mesh_wheel_back, mesh_wheel_front, _shadow);
+            my_road.draw(_graphics, 0f, 0f, 0f, 0f, camera_eye, _lights, 0, road_1, theme, _shadow);
         }
 
         public void draw_shadow(GraphicsContext _graphics, c_lights _lights)
         {
-            c_road_theme current_theme_2 = road_1.get_interpolled_theme(zpos, my_road.opacity.opacity);
+            c_road_theme theme = road_1.get_interpolled_theme(zpos, my_road.opacity.opacity);
 
-            mesh_biker.draw_shadow(_graphics, _lights, camera_eye, 1, current_theme_2);
-            mesh_bike.draw_shadow(_graphics, _lights, camera_eye, 1, current_theme_2, pose_player_bike);
+            mesh_biker.draw_shadow(_graphics, _lights, camera_eye, 1, theme);
+            mesh_bike.draw_shadow(_graphics, _lights, camera_eye, 1, theme, pose_player_bike);
 
-            mesh_wheel_back.draw_shadow(_graphics, _lights, camera_eye, 1, current_theme_2, pose_player_wheel_back);
-            mesh_wheel_front.draw_shadow(_graphics, _lights, camera_eye, 1, current_theme_2, pose_player_wheel_front);
+            mesh_wheel_back.draw_shadow(_graphics, _lights, camera_eye, 1, theme, pose_player_wheel_back);
+            mesh_wheel_front.draw_shadow(_graphics, _lights, camera_eye, 1, theme, pose_player_wheel_front);
 
-            bikes.draw_shadow(_graphics, _lights, camera_eye, current_theme_2, mesh_rival, mesh_bike, mesh_wheel_back, mesh_wheel_front);
+            bikes.draw_shadow(_graphics, _lights, camera_eye, theme, mesh_rival, mesh_bike, mesh_wheel_back, mesh_wheel_front);
         }
 
         public void draw_bg(GraphicsContext _graphics)

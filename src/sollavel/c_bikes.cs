@@ -111,15 +111,15 @@ namespace sollavel
           // The road angle 6 units ahead sets the animation frame, clamped to 1..61, with 31 when
           // the road is straight.
           float y2 = _road.get_onscreen_angle((this.zs[i] - _zpos) + 6);
-          float camera_z_1 = 31f + (y2 * 32);
-          if (camera_z_1 < 1)
+          float frame = 31f + (y2 * 32);
+          if (frame < 1)
           {
-            camera_z_1 = 1;
+            frame = 1;
             y2 = -1;
           }
-          if (camera_z_1 > 61)
+          if (frame > 61)
           {
-            camera_z_1 = 61;
+            frame = 61;
             y2 = 1;
           }
 
@@ -130,9 +130,9 @@ namespace sollavel
 
           // Bikes use animation 1, face backward with 180 degrees of yaw, and are placed at
           // negative z relative to the camera.
-          _mesh_rival.update(_time_difference, this.xs[i] + y1 * global.road_width, _road.get_onscreen_height((this.zs[i] - _zpos)), -(this.zs[i] - _zpos), 0, 180, 0, 1, camera_z_1, 1, this.poses_rival[i]);
-          _mesh_wheel_back.update(_time_difference, this.xs[i] + y1 * global.road_width, _road.get_onscreen_height((this.zs[i] - _zpos)), -(this.zs[i] - _zpos), 0, 180, 0, 1, camera_z_1, 1, this.poses_wheel_back[i]);
-          _mesh_wheel_front.update(_time_difference, this.xs[i] + y1 * global.road_width, _road.get_onscreen_height((this.zs[i] - _zpos)), -(this.zs[i] - _zpos), 0, 180, 0, 1, camera_z_1, 1, this.poses_wheel_front[i]);
+          _mesh_rival.update(_time_difference, this.xs[i] + y1 * global.road_width, _road.get_onscreen_height((this.zs[i] - _zpos)), -(this.zs[i] - _zpos), 0, 180, 0, 1, frame, 1, this.poses_rival[i]);
+          _mesh_wheel_back.update(_time_difference, this.xs[i] + y1 * global.road_width, _road.get_onscreen_height((this.zs[i] - _zpos)), -(this.zs[i] - _zpos), 0, 180, 0, 1, frame, 1, this.poses_wheel_back[i]);
+          _mesh_wheel_front.update(_time_difference, this.xs[i] + y1 * global.road_width, _road.get_onscreen_height((this.zs[i] - _zpos)), -(this.zs[i] - _zpos), 0, 180, 0, 1, frame, 1, this.poses_wheel_front[i]);
 
           this.is_visibles[i] = true;
           // Only the first hit with the player is reported, but every bike is still updated.

@@ -125,15 +125,15 @@ namespace sollavel
           {
             // A parent id that matches no joint, such as the root's 0, returns -1 and ends the
             // walk. A cycle in the parent ids would make this loop forever.
-            int parent_id = this.get_joint_idx_from_id(parent_joint.parent);
-            if (parent_id == -1)
+            int parent_idx = this.get_joint_idx_from_id(parent_joint.parent);
+            if (parent_idx == -1)
             {
               break;
             }
             else
             {
-              c_mesh_joint parent_joint2 = this.joints[parent_id];
-              c_mesh_pose parent_pose2 = _poses.poses[parent_id];
+              c_mesh_joint parent_joint2 = this.joints[parent_idx];
+              c_mesh_pose parent_pose2 = _poses.poses[parent_idx];
               parent_joint = parent_joint2;
               // Copied out before the multiply because the result goes back into the same field.
               this.t1_matrix = p.model_matrix;
@@ -174,16 +174,16 @@ namespace sollavel
       {
         this.joints.Clear();
 
-        byte[] a = functions.read_bin("mesh_" + this.name);
+        byte[] buffer = functions.read_bin("mesh_" + this.name);
 
-        if (a == null)
+        if (buffer == null)
         {
           return true;
         }
 
         // The first 6 bytes are skipped; the joint count is read at offset 6.
         int idx = 6;
-        this.joint_cnt = functions.get_int(a, idx);
+        this.joint_cnt = functions.get_int(buffer, idx);
         idx += 4;
         if (this.joint_cnt == 2)
         {
@@ -199,26 +199,26 @@ namespace sollavel
         for (int no = 0; no < this.joint_cnt; no++)
         {
           c_mesh_joint j = new c_mesh_joint();
-          j.id = functions.get_int(a, idx);
+          j.id = functions.get_int(buffer, idx);
           idx += 4;
-          j.parent = functions.get_int(a, idx);
+          j.parent = functions.get_int(buffer, idx);
           idx += 4;
-          j.wx = functions.get_float(a, idx);
+          j.wx = functions.get_float(buffer, idx);
           idx += 4;
-          j.wy = functions.get_float(a, idx);
+          j.wy = functions.get_float(buffer, idx);
           idx += 4;
-          j.wz = functions.get_float(a, idx);
+          j.wz = functions.get_float(buffer, idx);
           idx += 4;
-          j.tx = functions.get_float(a, idx);
+          j.tx = functions.get_float(buffer, idx);
           idx += 4;
-          j.ty = functions.get_float(a, idx);
+          j.ty = functions.get_float(buffer, idx);
           idx += 4;
-          j.tz = functions.get_float(a, idx);
+          j.tz = functions.get_float(buffer, idx);
           idx += 4;
           this.joints.Add(j);
         }
 
-        this.face_cnt = functions.get_int(a, idx);
+        this.face_cnt = functions.get_int(buffer, idx);
         idx += 4;
 
         // The mesh is an unindexed triangle list: 3 vertices per face, for example 100 faces give
@@ -231,16 +231,16 @@ namespace sollavel
         // Each vertex is interleaved in the file as position, normal, uv: 12 + 12 + 8 = 32 bytes.
         for (int no = 0; no < this.vertex_cnt; no++)
         {
-          this.vertex_arr[no * 3 + 0] = functions.get_float(a, idx);
-          this.vertex_arr[no * 3 + 1] = functions.get_float(a, idx + 4);
-          this.vertex_arr[no * 3 + 2] = functions.get_float(a, idx + 8);
+          this.vertex_arr[no * 3 + 0] = functions.get_float(buffer, idx);
+          this.vertex_arr[no * 3 + 1] = functions.get_float(buffer, idx + 4);
+          this.vertex_arr[no * 3 + 2] = functions.get_float(buffer, idx + 8);
           idx += 12;
-          this.normal_arr[no * 3 + 0] = functions.get_float(a, idx);
-          this.normal_arr[no * 3 + 1] = functions.get_float(a, idx + 4);
-          this.normal_arr[no * 3 + 2] = functions.get_float(a, idx + 8);
+          this.normal_arr[no * 3 + 0] = functions.get_float(buffer, idx);
+          this.normal_arr[no * 3 + 1] = functions.get_float(buffer, idx + 4);
+          this.normal_arr[no * 3 + 2] = functions.get_float(buffer, idx + 8);
           idx += 12;
-          this.uv_arr[no * 2 + 0] = functions.get_float(a, idx);
-          this.uv_arr[no * 2 + 1] = functions.get_float(a, idx + 4);
+          this.uv_arr[no * 2 + 0] = functions.get_float(buffer, idx);
+          this.uv_arr[no * 2 + 1] = functions.get_float(buffer, idx + 4);
           idx += 8;
         }
         // Stream 0 is position, stream 1 uv, stream 2 normal; the SetVertices calls below must use
@@ -265,7 +265,7 @@ namespace sollavel
         this.anis.load(this.name);
         this.is_mesh_loaded = true;
 
-        a = null;
+        buffer = null;
       }
       return false;
     }
@@ -274,8 +274,8 @@ namespace sollavel
       if (this.is_mesh_loaded)
       {
         // Only the sub joint's pose is used to draw; nothing is drawn if that joint id is missing.
-        int joint_id = this.get_joint_idx_from_id(this.sub_joint_id);
-        if (joint_id != -1)
+        int joint_idx = this.get_joint_idx_from_id(this.sub_joint_id);
+        if (joint_idx != -1)
         {
 
           global.renderer_model.loop_in(_graphics, _camera_eye);
@@ -284,7 +284,7 @@ namespace sollavel
           global.renderer_model.loop_set_render(_theme.min_diff, _theme.max_diff, _theme.spec_max);
           global.renderer_model.loop_set_model(_graphics, this.vertex_cnt, this.vertex_buffer);
           global.renderer_model.loop_set_textures(_graphics, this.textures.get_id_from_idx(_texture_idx), _shadow);
-          global.renderer_model.loop_draw(_graphics, _poses.poses[joint_id].model_matrix, _lights);
+          global.renderer_model.loop_draw(_graphics, _poses.poses[joint_idx].model_matrix, _lights);
           global.renderer_model.loop_out();
 
         }
@@ -294,13 +294,13 @@ namespace sollavel
     {
       if (this.is_mesh_loaded)
       {
-        int joint_id = this.get_joint_idx_from_id(this.sub_joint_id);
-        if (joint_id != -1)
+        int joint_idx = this.get_joint_idx_from_id(this.sub_joint_id);
+        if (joint_idx != -1)
         {
           // The shadow pass renders from the first light instead of the eye camera.
           global.renderer_shadow.loop_in(_graphics, _lights.lights[0]);
           global.renderer_shadow.loop_set_model(_graphics, this.vertex_cnt, this.vertex_buffer);
-          global.renderer_shadow.loop_draw(_graphics, _poses.poses[joint_id].model_matrix);
+          global.renderer_shadow.loop_draw(_graphics, _poses.poses[joint_idx].model_matrix);
           global.renderer_shadow.loop_out();
         }
       }

@@ -117,10 +117,10 @@ namespace sollavel
 					// so model_matrix ends as root..parent*own; the walk stops when a parent id
 					// matches no joint, giving -1.
 					while(true){
-						int idx_p = get_joint_idx_from_id(joint1.parent);
-						if(idx_p==-1)break;
-						joint2 = joints[idx_p];
-						c_mesh_pose pose2 = poses[idx_p];	
+						int parent_idx = get_joint_idx_from_id(joint1.parent);
+						if(parent_idx==-1)break;
+						joint2 = joints[parent_idx];
+						c_mesh_pose pose2 = poses[parent_idx];	
 						joint1=joint2;
 						t1_matrix = pose.model_matrix;
 						pose.model_matrix= pose2.t1_matrix*t1_matrix;
@@ -205,32 +205,32 @@ namespace sollavel
 				poses.Clear();
 
 				//read archive
-				byte[] ba = functions.read_bin("mesh_"+name);
-				if(ba==null){		
+				byte[] buffer = functions.read_bin("mesh_"+name);
+				if(buffer==null){		
 					return true;
 				}
 				// Data starts after a 6-byte header that is skipped unread.
 				int pos = 6;
 				//joint=32B
-				joint_cnt = functions.get_int(ba,pos);pos+=4;
+				joint_cnt = functions.get_int(buffer,pos);pos+=4;
 				// Each joint record is 32 bytes: two ints and six floats.
 				for(int idx=0;idx<joint_cnt;idx++){
 					c_mesh_joint joint = new c_mesh_joint();
-					joint.id = functions.get_int(ba,pos);pos+=4;
-					joint.parent = functions.get_int(ba,pos);pos+=4;
-					joint.wx = functions.get_float(ba,pos);pos+=4;
-					joint.wy = functions.get_float(ba,pos);pos+=4;
-					joint.wz = functions.get_float(ba,pos);pos+=4;
-					joint.tx = functions.get_float(ba,pos);pos+=4;
-					joint.ty = functions.get_float(ba,pos);pos+=4;
-					joint.tz = functions.get_float(ba,pos);pos+=4;
+					joint.id = functions.get_int(buffer,pos);pos+=4;
+					joint.parent = functions.get_int(buffer,pos);pos+=4;
+					joint.wx = functions.get_float(buffer,pos);pos+=4;
+					joint.wy = functions.get_float(buffer,pos);pos+=4;
+					joint.wz = functions.get_float(buffer,pos);pos+=4;
+					joint.tx = functions.get_float(buffer,pos);pos+=4;
+					joint.ty = functions.get_float(buffer,pos);pos+=4;
+					joint.tz = functions.get_float(buffer,pos);pos+=4;
 					joints.Add(joint);
 					c_mesh_pose pose = new c_mesh_pose();
              		pose.rx = pose.ry = pose.rz =0; 
 					poses.Add(pose);
 				}
 				//face
-				face_cnt = functions.get_int(ba,pos);pos+=4;
+				face_cnt = functions.get_int(buffer,pos);pos+=4;
 				// Faces are unindexed triangles, so 10 faces give 30 vertices and 90 position
 				// floats.
 				vertex_cnt = face_cnt*3;
@@ -246,23 +246,23 @@ namespace sollavel
 				// bytes.
 				for(int vertex_idx=0;vertex_idx<vertex_cnt;vertex_idx++){
 					//vertex position = 12 bytes
-					vertex_arr[vertex_idx*3] = functions.get_float(ba,pos);
-					vertex_arr[vertex_idx*3+1] = functions.get_float(ba,pos+4);
-					vertex_arr[vertex_idx*3+2] = functions.get_float(ba,pos+8);
+					vertex_arr[vertex_idx*3] = functions.get_float(buffer,pos);
+					vertex_arr[vertex_idx*3+1] = functions.get_float(buffer,pos+4);
+					vertex_arr[vertex_idx*3+2] = functions.get_float(buffer,pos+8);
 					pos+=12;
 					//vertex bone weight = joint_cnt*4 bytes
 					for(int joint_idx = 0;joint_idx<joint_cnt;joint_idx++){
-						weight_arr[vertex_idx*joint_cnt+joint_idx] = functions.get_float(ba,pos);
+						weight_arr[vertex_idx*joint_cnt+joint_idx] = functions.get_float(buffer,pos);
 						pos+=4;
 					}
 					//vertex normal = 12 bytes
-					normal_arr[vertex_idx*3] = functions.get_float(ba,pos);
-					normal_arr[vertex_idx*3+1] = functions.get_float(ba,pos+4);
-					normal_arr[vertex_idx*3+2] = functions.get_float(ba,pos+8);
+					normal_arr[vertex_idx*3] = functions.get_float(buffer,pos);
+					normal_arr[vertex_idx*3+1] = functions.get_float(buffer,pos+4);
+					normal_arr[vertex_idx*3+2] = functions.get_float(buffer,pos+8);
 					pos+=12;
 					//vertex uv = 8 bytes
-					uv_arr[vertex_idx*2] = functions.get_float(ba,pos);
-					uv_arr[vertex_idx*2+1] = functions.get_float(ba,pos+4);
+					uv_arr[vertex_idx*2] = functions.get_float(buffer,pos);
+					uv_arr[vertex_idx*2+1] = functions.get_float(buffer,pos+4);
 					pos+=8;
 				}
 				// Stream order here (position, uv, normal) must match the SetVertices indices 0,
@@ -271,7 +271,7 @@ namespace sollavel
 					new VertexFormat[] {VertexFormat.Float3, VertexFormat.Float2, VertexFormat.Float3});
 				anis.load (name);
 				is_mesh_loaded = true;
-				ba = null;
+				buffer = null;
 			}//is_mesh_loaded
 			return false;
 		}//load

@@ -63,7 +63,7 @@ namespace sollavel
 				string[] chunks;
 				int n;
 				
-				int diff;
+				int timer;
 				foreach( var src in cr.lines )
 				{
 					trimmed = src.Trim(); 
@@ -76,17 +76,17 @@ namespace sollavel
 					// The third field is raised by a difficulty bonus and stored as the theme
 					// timer; an unknown difficulty adds nothing.
 					if( n==3 && chunks[ 0 ].Equals( "r" ) ) {
-						diff = Convert.ToInt32( chunks[ 2 ] );
+						timer = Convert.ToInt32( chunks[ 2 ] );
 						if( global.difficulty == 0 ) { /* easy */
-							diff += 3000;
+							timer += 3000;
 						}else if( global.difficulty == 1 ) { /* normal */
-							diff += 1500;
+							timer += 1500;
 						}else if( global.difficulty == 2 ) { /* hard */
-							diff += 500;
+							timer += 500;
 						}else if( global.difficulty == 3 ) { /* very hard */
-							diff += 100;
+							timer += 100;
 						}
-						this.add( chunks[ 1 ], diff );
+						this.add( chunks[ 1 ], timer );
 					}
 				}
 			}
@@ -97,22 +97,22 @@ namespace sollavel
 			// length.
 			this.add( "postrace", 0 );
 			{
-				int diffic = bike_per_track;
+				int bike_density = bike_per_track;
 				
 				if( global.difficulty == 0 ) { /* easy */
-					diffic -= 10;
+					bike_density -= 10;
 				}else if( global.difficulty == 1 ) { /* normal */
-					diffic -= 10;
+					bike_density -= 10;
 				}else if( global.difficulty == 2 ) { /* hard */
-					diffic -= 5;
+					bike_density -= 5;
 				}else if( global.difficulty == 3 ) { /* very hard */
-					diffic -= 5;
+					bike_density -= 5;
 				}
 				// Worked number: easy gives 25-10=15, so a 1800 long course gets 15*1800/900 = 30
 				// bikes.
-				if( diffic < 0 ) { diffic = 0; }
+				if( bike_density < 0 ) { bike_density = 0; }
 				
-				bike_cnt = (int)( diffic * length / 900.0f );
+				bike_cnt = (int)( bike_density * length / 900.0f );
 				if( bike_cnt < 0 ) { bike_cnt = 0; }
 			}
 			
@@ -136,19 +136,19 @@ namespace sollavel
 			course = _name+"_x3"; 
 			 
 			/* bike */
-			int diffi = bike_per_track;
+			int bike_density = bike_per_track;
 			if( global.difficulty == 0 ) { /* easy */
-				diffi -= 10;
+				bike_density -= 10;
 			}else if( global.difficulty == 1 ) { /* normal */
-				diffi -= 10;
+				bike_density -= 10;
 			}else if( global.difficulty == 2 ) { /* hard */
-				diffi -= 5;
+				bike_density -= 5;
 			}else if( global.difficulty == 3 ) { /* very hard */
-				diffi -= 5;
+				bike_density -= 5;
 			}
-			if( diffi < 0 ) { diffi = 0; }
+			if( bike_density < 0 ) { bike_density = 0; }
 			
-			bike_cnt = (int)( diffi * length / 900.0f );
+			bike_cnt = (int)( bike_density * length / 900.0f );
 			if( bike_cnt < 0 ) { bike_cnt = 0; }
 			
 			return false;

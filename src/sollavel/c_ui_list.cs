@@ -340,7 +340,7 @@ namespace sollavel
 			}
 		}
 
-		private void normalize2()
+		private void scroll_to_selection()
 		{
 			// Re-scrolls only if the selected row is outside the view, then snaps its top to the
 			// top of the view and clamps.
@@ -392,9 +392,9 @@ namespace sollavel
 						}
 					}
 
-					// normalize2
+					// scroll_to_selection
 
-					normalize2();
+					scroll_to_selection();
 
 					return -1;
 				}
@@ -423,9 +423,9 @@ namespace sollavel
 						}
 					}
 
-					// normalize2
+					// scroll_to_selection
 
-					normalize2();
+					scroll_to_selection();
 
 					return -1;
 				}
@@ -454,9 +454,9 @@ namespace sollavel
 						}
 					}
 
-					// normalize2
+					// scroll_to_selection
 
-					normalize2();
+					scroll_to_selection();
 
 					return -1;
 				}
@@ -485,9 +485,9 @@ namespace sollavel
 						}
 					}
 
-					// normalize2
+					// scroll_to_selection
 
-					normalize2();
+					scroll_to_selection();
 
 					return -1;
 				}
