@@ -185,7 +185,7 @@ namespace NightRiders
                         else
                             endrace_notification.set("TOTAL TIME: " + string.Format("{0:F1}", total_duration) + " (+" + string.Format("{0:F2}", (total_millis - min_value) / 1000f) + ")", 1f, 0f, 0f, 2.25f);
 
-                        long local_value = Convert.ToInt32(global.get_course(road_1.course).get(Convert.ToString(id), 0));
+                        long local_value = global.get_course(road_1.course).get(Convert.ToString(id), 0);
                         // A stored value of 0 counts as no personal record, so any time replaces
                         // it. Otherwise only a faster time is kept.
                         if (local_value == 0 || local_value > total_millis)
@@ -599,7 +599,7 @@ namespace NightRiders
                             else
                                 duration_notification.set("LAP TIME: " + string.Format("{0:F1}", current_duration) + " (+" + string.Format("{0:F2}", (current_theme.duration_millis - min_value) / 1000f) + ")", 1f, 0f, 0f, 0f);
 
-                            long local_value = Convert.ToInt32(global.get_track(current_theme.id).get(Convert.ToString(id), 0));
+                            long local_value = global.get_track(current_theme.id).get(Convert.ToString(id), 0);
                             if (local_value == 0 || local_value > current_theme.duration_millis)
                             {
                                 global.get_track(current_theme.id).set(Convert.ToString(id), Convert.ToString(current_theme.duration_millis));
@@ -765,8 +765,8 @@ namespace NightRiders
             // The timer color goes from green when full to red near zero, measured against
             // max_timer (25 s). Both channels are capped at 1, since the timer can exceed
             // max_timer.
-            r = (float)(max_timer-timer) / (float)max_timer;
-            g = (float)(timer) / (float)max_timer;
+            r = (float)(max_timer-timer) / max_timer;
+            g = (float)timer / max_timer;
             b = 0;
             if (r > 1f) { r = 1f; }
             if (g > 1f) { g = 1f; }

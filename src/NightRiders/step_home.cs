@@ -228,8 +228,8 @@ namespace NightRiders
 
 			// title
 			// conversion to 16:9
-			int title_height = (int)(sollavel.global.screen_width * 9 / 16);
-			int title_top    = (int)((sollavel.global.screen_height - title_height) / 2);
+			int title_height = sollavel.global.screen_width * 9 / 16;
+			int title_top    = (sollavel.global.screen_height - title_height) / 2;
 
 			// bg lines
 			if(current_step != STEP_HOME.FADE_OUT)

@@ -22,7 +22,7 @@ namespace sollavel
 		{
 			// The aspect ratio comes from the internal render size, not the display size. The
 			// projection is rebuilt on each call.
-			Matrix4.Perspective(fov, (float)global.internal_width / (float)global.internal_height, near, far, out projection_matrix );
+			Matrix4.Perspective(fov, (float)global.internal_width / global.internal_height, near, far, out projection_matrix );
 			
 			eye.X = _eye_x;
 			eye.Y = _eye_y;

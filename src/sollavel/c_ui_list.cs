@@ -146,7 +146,7 @@ namespace sollavel
 
 			cols = _cols;
 			// Row count rounds up: 7 items in 2 columns gives 4 rows.
-			lines = (int)Math.Ceiling((float)item_cnt / (float)cols);
+			lines = (int)Math.Ceiling((float)item_cnt / cols);
 		}
 
 		public void size_change(int _left, int _top, int _width, int _height)
@@ -174,7 +174,7 @@ namespace sollavel
 			{
 				// The scrollbar length is height times the visible share: height 400 and total 800
 				// gives 200.
-				paging_height = (int)Math.Ceiling((float)height * (float)height / (float)total_height);
+				paging_height = (int)Math.Ceiling((float)height * height / total_height);
 			}
 
 			// // items
@@ -330,7 +330,7 @@ namespace sollavel
 			else if(total_height + (int)(trans_y + old_trans_y) < height)
 			{
 				trans_y = 0.0f;
-				old_trans_y = (float)(height - total_height);
+				old_trans_y = height - total_height;
 
 				// When content is shorter than the view, no scrolling is allowed.
 				if(total_height < height)
@@ -348,7 +348,7 @@ namespace sollavel
 			|| Math.Abs(trans_y + old_trans_y) > (current_selection / cols) * @global.bt_size * ((linecnt * 2) + 1) / 4)
 			{
 				trans_y = 0.0f;
-				old_trans_y = -1.0f * (float)((current_selection / cols) * @global.bt_size * ((linecnt * 2) + 1) / 4);
+				old_trans_y = -1.0f * ((current_selection / cols) * @global.bt_size * ((linecnt * 2) + 1) / 4);
 
 				normalize_trans_y();
 			}
@@ -560,7 +560,7 @@ namespace sollavel
 					trans_y = 0.0f;
 
 					// A tap is movement under 1/64 of the screen on both axes and under 200 ms.
-					if(Math.Abs(dx) < ((float)@global.screen_width / 64.0f) && Math.Abs(dy) < ((float)@global.screen_height / 64.0f) && (_current_time - down_time < 200))
+					if(Math.Abs(dx) < (@global.screen_width / 64.0f) && Math.Abs(dy) < (@global.screen_height / 64.0f) && (_current_time - down_time < 200))
 					{
 						// tap !
 

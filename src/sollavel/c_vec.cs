@@ -19,7 +19,7 @@ namespace sollavel
 		/// </summary>
 		public void normalize()
 		{
-			float r = ( float )( 1.0 / ( double )( Math.Sqrt( x*x + y*y + z*z ) ) );
+			float r = ( float )( 1.0 / Math.Sqrt( x*x + y*y + z*z ) );
 			x *= r;
 			y *= r;
 			z *= r;
