@@ -40,9 +40,7 @@ namespace sollavel
 			bytes[2] = _buffer[_i+2];
 			bytes[3] = _buffer[_i+3];
 
-			int value = BitConverter.ToInt32(bytes, 0);
-
-			return value;
+			return BitConverter.ToInt32(bytes, 0);
 		}
 
 		/// <summary>
@@ -58,9 +56,7 @@ namespace sollavel
 			bytes[2] = _buffer[_i+1];
 			bytes[3] = _buffer[_i];
 
-			float value = BitConverter.ToSingle(bytes, 0);
-
-			return value;
+			return BitConverter.ToSingle(bytes, 0);
 		}
 	}
 }

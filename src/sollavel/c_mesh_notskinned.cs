@@ -132,12 +132,10 @@ namespace sollavel
             }
             else
             {
-              c_mesh_joint parent_joint2 = this.joints[parent_idx];
-              c_mesh_pose parent_pose2 = _poses.poses[parent_idx];
-              parent_joint = parent_joint2;
+              parent_joint = this.joints[parent_idx];
               // Copied out before the multiply because the result goes back into the same field.
               this.t1_matrix = p.model_matrix;
-              p.model_matrix = parent_pose2.t1_matrix * this.t1_matrix;
+              p.model_matrix = _poses.poses[parent_idx].t1_matrix * this.t1_matrix;
             }
           }
         }

@@ -111,19 +111,16 @@ namespace sollavel
 					c_mesh_joint joint = joints[joint_idx];
 					c_mesh_pose pose = poses[joint_idx];
 
-					c_mesh_joint joint2;
-					c_mesh_joint joint1=joint;
+					c_mesh_joint parent_joint=joint;
 					// Walks up the parent chain, premultiplying each ancestor's local t1_matrix,
 					// so model_matrix ends as root..parent*own; the walk stops when a parent id
 					// matches no joint, giving -1.
 					while(true){
-						int parent_idx = get_joint_idx_from_id(joint1.parent);
+						int parent_idx = get_joint_idx_from_id(parent_joint.parent);
 						if(parent_idx==-1)break;
-						joint2 = joints[parent_idx];
-						c_mesh_pose pose2 = poses[parent_idx];	
-						joint1=joint2;
+						parent_joint = joints[parent_idx];
 						t1_matrix = pose.model_matrix;
-						pose.model_matrix= pose2.t1_matrix*t1_matrix;
+						pose.model_matrix= poses[parent_idx].t1_matrix*t1_matrix;
 					}
 				}//joint_idx
 				//for vertices multiply by T(I)

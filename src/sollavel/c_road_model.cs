@@ -422,9 +422,8 @@ namespace sollavel
 			}
 			
 			if( curr >= 0 ) {
-				string o = "";
 				// Theme names are single tokens in the file, so underscores stand for spaces.
-				return o + this.ts[ curr ].name.Replace( "_", " " ) ;
+				return this.ts[ curr ].name.Replace( "_", " " ) ;
 			}
 			
 			return "";
@@ -489,11 +488,9 @@ namespace sollavel
 		/// </summary>
 		public float get_onscreen_height( float _zpos )
 		{
-			float zpos = _zpos ;
-			
 			// Worked number: line_depth 2 and z 5 give i1 2, then 50% of the way from line 2 to
 			// line 3.
-			int i1 = (int)( Math.Floor( zpos / global.line_depth ) );
+			int i1 = (int)( Math.Floor( _zpos / global.line_depth ) );
 			if( i1 >= global.line_cnt ) {
 				return( 0.0f );
 			} else if( i1 < 0 ) {
@@ -504,15 +501,13 @@ namespace sollavel
 			if( i2 >= global.line_cnt ) {
 				return( onscreen_ys[ i1 ] );
 			}
-			return( onscreen_ys[ i1 ] + ( onscreen_ys[ i2 ] - onscreen_ys[ i1 ] ) * ( ( zpos - i1 * global.line_depth ) / global.line_depth  ) );
+			return( onscreen_ys[ i1 ] + ( onscreen_ys[ i2 ] - onscreen_ys[ i1 ] ) * ( ( _zpos - i1 * global.line_depth ) / global.line_depth  ) );
 			
 		}
 		
 		public float get_onscreen_angle( float _zpos )
 		{
-			float zpos = _zpos ;
-			
-			int i1 = (int)( Math.Floor( zpos / global.line_depth ) );
+			int i1 = (int)( Math.Floor( _zpos / global.line_depth ) );
 			if( i1 >= global.line_cnt ) {
 				return( 0.0f );
 			}else if( i1 < 0 ) {
@@ -523,7 +518,7 @@ namespace sollavel
 			if( i2 >= global.line_cnt ) {
 				return( onscreen_xs[ i1 ] );
 			}
-			return( onscreen_xs[ i1 ] + ( onscreen_xs[ i2 ] - onscreen_xs[ i1 ] ) * ( ( zpos - i1 * global.line_depth ) / global.line_depth  ) );
+			return( onscreen_xs[ i1 ] + ( onscreen_xs[ i2 ] - onscreen_xs[ i1 ] ) * ( ( _zpos - i1 * global.line_depth ) / global.line_depth  ) );
 		}
 	}
 }

@@ -581,7 +581,6 @@ namespace sollavel
 				{
 					// scroll view
 
-					float dx = x - old_x;
 					float dy = y - old_y;
 
 					// The drag offset is measured from the touch-down point, not the last move.
