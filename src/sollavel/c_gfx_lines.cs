@@ -64,9 +64,9 @@ namespace sollavel
 
 			for(int i = 0; i < cnt; i++)
 			{
-				// Line i moves at speed times (6 - i), so line 0 is fastest and line 5 slowest.
+				// Line i moves at speed times (cnt - i), so line 0 is fastest and line 5 slowest.
 				// Time is scaled to 60 fps frames: 16.666 ms moves line 0 by 0.015.
-				lines[i].x += speed * (6-i) * _time_difference / 16.666f;
+				lines[i].x += speed * (cnt-i) * _time_difference / 16.666f;
 
 				// The line is reset once x passes 1; drawn width is 2 x screen width, and it fades
 				// as it moves.
